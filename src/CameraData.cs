@@ -93,5 +93,12 @@ namespace PeltaLor
         public List<LedPartInfo> ledPartVec;
     }
 
+    /// <summary>
+    /// cameras.json 的 "led_info" 配置；目前没有代码读取其中的字段。
+    /// </summary>
+    public class LedInfoV2
+    {
+    }
+
     
 }

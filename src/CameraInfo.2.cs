@@ -2,15 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using static SLcamNet;
-using static SLcamNet.NetCamera;
+using static PeltaLor.VelreVexNet;
+using static PeltaLor.VelreVexNet.NetCamera;
 
 namespace PeltaLor
 {
     /// <summary>
     /// 二代相机的信息类
     /// </summary>
-    public class CameraInfo
+    public partial class CameraInfo
     {
         /// <summary>
         /// Model comes from JSON and version from the shared method list; the other fields stay at
@@ -175,7 +175,7 @@ namespace PeltaLor
         {
             List<ControlMode> controlModes = new List<ControlMode>();
 
-            NetCamera curNetCamera = SLcamNet.NetCamera.Create(info.Model, info.version);
+            NetCamera curNetCamera = VelreVexNet.NetCamera.Create(info.Model, info.version);
             if (curNetCamera == null)
                 return controlModes;
 

@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Linq;
-using LorraRia;
+using static PeltaLor.VelreVexNet;
 
 namespace PeltaLor
 {
@@ -27,19 +27,6 @@ namespace PeltaLor
             this.def = def;
             this.res = res;
         }
-    }
-
-    public class CameraSettings
-    {
-        public NetInfo netInfo;
-        public CameraResolution resolution;
-        public StreamFormat? streamFormat;
-        public PixFormat? pixFormat;
-        public string rcMode;
-        public string quality;
-        public int? frameRate;
-        public int? bitrate;
-        public int? keyFrameInterval;
     }
 
     public class FocusInfo
@@ -138,22 +125,20 @@ namespace PeltaLor
         }
     }
 
-    public class CameraInfo
+    public partial class CameraInfo
     {
         public string model;
         public string modelSuffix;
-        public StreamFormat[] streamFormats;
         public CommonAttribute Hue;
         public CommonAttribute Saturation;
         public CommonAttribute Contrast;
         public CommonAttribute Sharpness;
-        public CommonAttribute gamma;
         public CommonAttribute Drc;
         public CommonAttribute ZoomSpeed;
         public CommonAttribute Zoom;
         public CommonAttribute Dzoom;
         public CommonAttribute ContrastEnhancement;
-        internal MaxFpsResolutionConfig resolutionConfig = new MaxFpsResolutionConfig();
+        internal MaxFpsResolutionConfig maxFpsResolutionConfig = new MaxFpsResolutionConfig();
 
         public FocusInfo focus = new FocusInfo();
         public ExposureInfo Exposure = new ExposureInfo();
@@ -278,7 +263,7 @@ namespace PeltaLor
         }
     }
 
-    class CameraInfoParser
+    class CameraModelInfoParser
     {
         /// <summary>
         /// A run of letters, then digits, then one optional letter. "AB12C" gives model "AB12" and
@@ -324,7 +309,7 @@ namespace PeltaLor
                 }
                 System.Console.WriteLine($"成功解析出 JSON 数组，包含 {cameraArray.Count} 个元素");
 
-                var parser = new CameraInfoParser();
+                var parser = new CameraModelInfoParser();
                 // Parse never returns null, so the filter drops nothing. A non-object element
                 // reaches Parse as null and throws, which fails the whole list.
                 cameraList = cameraArray.Select(j => parser.Parse(j as JObject))
@@ -442,7 +427,7 @@ namespace PeltaLor
                 int width = int.Parse(match.Groups[2].Value);
                 int height = int.Parse(match.Groups[3].Value);
 
-                camera.resolutionConfig.AddOrUpdate(new CameraResolution(width, height), fps);
+                camera.maxFpsResolutionConfig.AddOrUpdate(new CameraResolution(width, height), fps);
             }
         }
 
@@ -607,7 +592,7 @@ namespace PeltaLor
         }
     }
 
-    class F801WNetCamera : LorraRia.NetCamera
+    class F801WNetCamera : VelreVexNet.NetCamera
     {
         public override void GetRangeInfo()
         {

@@ -4,8 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using static SLcamNet;
-using static SLcamNet.NetCamera;
+using static PeltaLor.VelreVexNet;
+using static PeltaLor.VelreVexNet.NetCamera;
 
 namespace PeltaLor
 {
@@ -17,6 +17,26 @@ namespace PeltaLor
     {
         // 需要硬件版本或软件版本进行限制的控制模式，外层key是"ip"，这个硬件版本一般不会变
         private Dictionary<string, Dictionary<ControlMode, List<HardwareSoftwareRequirement>>> _supportedModesWithVersion;
+
+        // cameras.json 各 SocControlMethod... 段的方法列表（GetSupportedControlModes(string) 按字段名查找）
+        public static List<string> SocControlMethodIpc;
+        public static List<string> SocRebootMethodIpc;
+        public static List<string> SocRecoverMethodIpc;
+        public static List<string> SocControlMethodIpcFocus;
+        public static List<string> SocControlMethodIpcColor;
+        public static List<string> SocControlMethodIpcRecord;
+        public static List<string> SocControlMethodIpcSerial;
+        public static List<string> SocControlMethodLinux;
+        public static List<string> SocControlMethodKernel;
+        public static List<string> SocControlMethodDsp;
+        public static List<string> SocControlMethodDspExposure;
+        public static List<string> SocControlMethodDspFocus;
+        public static List<string> SocControlMethodDspVideo;
+        public static List<string> SocControlMethodDspImage;
+        public static List<string> SocControlMethodDspOsd;
+        public static List<string> SocControlMethodDspWhiteBalance;
+        public static List<string> SocControlMethodDspDataCollect;
+        public static List<string> SocControlMethodDspZoom;
 
         public CameraInfoParser()
         {
@@ -49,7 +69,7 @@ namespace PeltaLor
                 SocControlMethodIpc = tmptoken["supportMethod"]?.Select(m => m.ToString())?.Where(s => s != null)?.ToList();
                 // One version is worked out from the IPC method list and written into every camera
                 // entry.
-                int version = SLcamNet.NetCamera.checkVersion(SocControlMethodIpc);
+                int version = VelreVexNet.NetCamera.checkVersion(SocControlMethodIpc);
 
                 SocRebootMethodIpc = tmptoken["rebootMethod"]?.Select(m => m.ToString())?.Where(s => s != null)?.ToList();
 
@@ -114,7 +134,7 @@ namespace PeltaLor
                         if (category == null) continue;
                         if (!(category is JObject jobject)) continue;
 
-                        cameraInfo.version = version; 
+                        cameraInfo.version = cameraInfo.info.version = version;
 
                         cameraInfo.info.Model = jobject["model"]?.ToString();
 
@@ -131,29 +151,29 @@ namespace PeltaLor
                         cameraInfo.blackWhiteModes = jobject["blackwhite_mode"]?.ToObject<List<int>>();
                         cameraInfo.powerLineFrequency = jobject["power_line_frequency"]?.ToObject<List<int>>();
 
-                        cameraInfo.debugLevel = jobject["debug_level"]?.ToObject<CommonAttribute>();
-                        cameraInfo.hue = jobject["hue"]?.ToObject<CommonAttribute>();
-                        cameraInfo.contrast = jobject["contrast"]?.ToObject<CommonAttribute>();
-                        cameraInfo.sceneMode = jobject["scene_mode"]?.ToObject<CommonAttribute>();
-                        cameraInfo.saturation = jobject["saturation"]?.ToObject<CommonAttribute>();
-                        cameraInfo.sharpness = jobject["sharpness"]?.ToObject<CommonAttribute>();
-                        cameraInfo.denoiseLevel = jobject["denoise_level"]?.ToObject<CommonAttribute>();
-                        cameraInfo.highLight = jobject["highlight"]?.ToObject<CommonAttribute>();
-                        cameraInfo.gamma = jobject["gamma"]?.ToObject<CommonAttribute>();
-                        cameraInfo.drc = jobject["drc"]?.ToObject<CommonAttribute>();
-                        cameraInfo.rsh = jobject["rsh"]?.ToObject<CommonAttribute>();
-                        cameraInfo.debugLog = jobject["debug_log"]?.ToObject<CommonAttribute>();
-                        cameraInfo.iso = jobject["iso"]?.ToObject<CommonAttribute>();
+                        cameraInfo.debugLevel = jobject["debug_level"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
+                        cameraInfo.hue = jobject["hue"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
+                        cameraInfo.contrast = jobject["contrast"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
+                        cameraInfo.sceneMode = jobject["scene_mode"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
+                        cameraInfo.saturation = jobject["saturation"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
+                        cameraInfo.sharpness = jobject["sharpness"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
+                        cameraInfo.denoiseLevel = jobject["denoise_level"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
+                        cameraInfo.highLight = jobject["highlight"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
+                        cameraInfo.gamma = jobject["gamma"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
+                        cameraInfo.drc = jobject["drc"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
+                        cameraInfo.rsh = jobject["rsh"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
+                        cameraInfo.debugLog = jobject["debug_log"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
+                        cameraInfo.iso = jobject["iso"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
 
                         // 解析变焦/聚焦
                         cameraInfo.isSupportDzoom = jobject["is_support_dzoom"]?.ToObject<bool>() ?? false;
                         cameraInfo.isSupportEzoom = jobject["is_support_ezoom"]?.ToObject<bool>() ?? false;
-                        cameraInfo.zoomSpeed = jobject["zoom_speed"]?.ToObject<CommonAttribute>();
-                        cameraInfo.zoom = jobject["zoom"]?.ToObject<CommonAttribute>();
-                        cameraInfo.dzoom = jobject["dzoom"]?.ToObject<CommonAttribute>();
-                        cameraInfo.focusMode = jobject["focus_mode"]?.ToObject<CommonAttribute>();
-                        cameraInfo.focusPos = jobject["focus_pos"]?.ToObject<CommonAttribute>();
-                        cameraInfo.focusSpeed = jobject["focus_speed"]?.ToObject<CommonAttribute>();
+                        cameraInfo.zoomSpeed = jobject["zoom_speed"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
+                        cameraInfo.zoom = jobject["zoom"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
+                        cameraInfo.dzoom = jobject["dzoom"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
+                        cameraInfo.focusMode = jobject["focus_mode"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
+                        cameraInfo.focusPos = jobject["focus_pos"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
+                        cameraInfo.focusSpeed = jobject["focus_speed"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
                         cameraInfo.manualFocus = jobject["manual_focus"]?.ToObject<bool>() ?? false;
 
 
@@ -176,9 +196,6 @@ namespace PeltaLor
                         cameraInfo.photographyType = jobject["photography_type"]?.ToObject<List<int>>();
 
                         // 解析支持的控制模式
-                        cameraInfo.supportedControlModesDict = jobject["supported_control_modes"]?.ToObject<Dictionary<string, List<int>>>() ?? new Dictionary<string, List<int>>();
-                        // The same JSON node is read in two shapes; it has to fit both types, or
-                        // the whole parse fails and returns null.
                         cameraInfo.supportedControlModesLists = jobject["supported_control_modes"]?.ToObject<Dictionary<string, Dictionary<ControlMode, List<HardwareSoftwareRequirement>>>>() ?? new Dictionary<string, Dictionary<ControlMode, List<HardwareSoftwareRequirement>>>();
 
                         // 解析补光灯配置

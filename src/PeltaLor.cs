@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using static SLcamNet;
+using static PeltaLor.VelreVexNet;
 
 namespace PeltaLor
 {
@@ -145,10 +145,10 @@ namespace PeltaLor
         {
             // Must run before any discovery or camera call; DestroyNet undoes the three steps in
             // reverse order.
-            SLcamNet.l_sdk_init("");  //"" 代表查找目录，因为本身就是dll路径，所以可以为空 （l_sdk_init_t init_info）
-            SLcamNet.l_sdk_discover_open("");  //请求发现是否要关闭，置否后不可重开,此过程不开网络所以要强制调用一次搜索一次网络
-            SLcamNet.l_sdk_discover_run(true);
-            SLcamNet.NetCamera.LOG("init over");
+            VelreVexNet.l_sdk_init("");  //"" 代表查找目录，因为本身就是dll路径，所以可以为空 （l_sdk_init_t init_info）
+            VelreVexNet.l_sdk_discover_open("");  //请求发现是否要关闭，置否后不可重开,此过程不开网络所以要强制调用一次搜索一次网络
+            VelreVexNet.l_sdk_discover_run(true);
+            VelreVexNet.NetCamera.LOG("init over");
 
             // 获取 l_sdk.dll 所在路径
             string dllDirectory = DllHelper.GetDllDirectory("l_sdk.dll");
@@ -156,17 +156,17 @@ namespace PeltaLor
             // model.
             if (string.IsNullOrEmpty(dllDirectory))
             {
-                SLcamNet.NetCamera.LOG("无法获取 l_sdk.dll 的路径，请检查 DLL 是否存在。");
+                VelreVexNet.NetCamera.LOG("无法获取 l_sdk.dll 的路径，请检查 DLL 是否存在。");
                 return;
             }
 
             // 拼接成当前目录下 cameras.json 的完整路径
             string TestFilePath = Path.Combine(dllDirectory, "cameras.json");
-            SLcamNet.NetCamera.LOG("TestFilePath = " + TestFilePath);
+            VelreVexNet.NetCamera.LOG("TestFilePath = " + TestFilePath);
 
             ReadCurCameraInfo(TestFilePath);
 
-            SLcamNet.NetCamera.LOG("file loading over");
+            VelreVexNet.NetCamera.LOG("file loading over");
 
         }
 
@@ -191,7 +191,7 @@ namespace PeltaLor
         /// </summary>
         public string[] Scan()
         {
-            _infos = SLcamNet.NetCamera.SearchAvailableCameras();
+            _infos = VelreVexNet.NetCamera.SearchAvailableCameras();
 
             string[] array = new string[_infos.Count]; // 创建与_infos等长的数组
 
@@ -238,9 +238,9 @@ namespace PeltaLor
         /// </summary>
         public static void DestroyNet()
         {
-            SLcamNet.l_sdk_discover_run(false);
-            SLcamNet.l_sdk_discover_close();
-            SLcamNet.l_sdk_quit();
+            VelreVexNet.l_sdk_discover_run(false);
+            VelreVexNet.l_sdk_discover_close();
+            VelreVexNet.l_sdk_quit();
         }
         #endregion
 
@@ -474,7 +474,7 @@ namespace PeltaLor
             // 空值校验：IP 地址为空直接返回 false
             if (string.IsNullOrWhiteSpace(ip))
             {
-                SLcamNet.NetCamera.LOG("IP地址不能为空");
+                VelreVexNet.NetCamera.LOG("IP地址不能为空");
                 return false;
             }
 
@@ -483,14 +483,14 @@ namespace PeltaLor
 
             if (index < 0 || index >= _infos?.Count)
             {
-                SLcamNet.NetCamera.LOG($"未找到IP为 {ip} 的设备");
+                VelreVexNet.NetCamera.LOG($"未找到IP为 {ip} 的设备");
                 return false;
             }
 
             var netInfo = _infos[index];
             if (netInfo.Model == null)
             {
-                SLcamNet.NetCamera.LOG("设备型号信息缺失");
+                VelreVexNet.NetCamera.LOG("设备型号信息缺失");
                 return false;
             }
 
@@ -579,7 +579,7 @@ namespace PeltaLor
             try
             {
                 // 获取解码后的帧数据指针
-                int ret = SLcamNet.l_sdk_dec_get_md_data(kStreamDecID, ref decode_md_data);
+                int ret = VelreVexNet.l_sdk_dec_get_md_data(kStreamDecID, ref decode_md_data);
                 if (ret != 0 || decode_md_data == IntPtr.Zero)
                 {
                     if (_frameBuffer != null)
@@ -598,7 +598,7 @@ namespace PeltaLor
                 // at once; this happens while a resolution change is still settling.
                 if (md.w != _camera.GetCameraSettings().resolution.Width || md.h != _camera.GetCameraSettings().resolution.Height)
                 {
-                    SLcamNet.l_sdk_dec_free_md_data(decode_md_data);
+                    VelreVexNet.l_sdk_dec_free_md_data(decode_md_data);
                     decode_md_data = IntPtr.Zero;
                     frameData = null;
                     return false;
@@ -625,7 +625,7 @@ namespace PeltaLor
             }
             catch (Exception ex)
             {
-                SLcamNet.NetCamera.LOG("帧处理异常: " + ex.Message);
+                VelreVexNet.NetCamera.LOG("帧处理异常: " + ex.Message);
                 return false;
             }
             finally
@@ -635,7 +635,7 @@ namespace PeltaLor
                 {
                     // Runs on every path, including early returns, so the native frame is freed
                     // exactly once.
-                    SLcamNet.l_sdk_dec_free_md_data(decode_md_data);
+                    VelreVexNet.l_sdk_dec_free_md_data(decode_md_data);
                 }
             }
         }
@@ -1217,7 +1217,7 @@ namespace PeltaLor
         /// <param name="enable">是否启用日志（true=启用，false=禁用）</param>
         public static void SetEnableLogger(bool enable)
         {
-            SLcamNet.NetCamera.IsLoggingEnabled = enable;
+            VelreVexNet.NetCamera.IsLoggingEnabled = enable;
         }
 
 
@@ -1227,7 +1227,7 @@ namespace PeltaLor
         /// <param name="filePath">日志包含路径+文件名</param>
         public static void SetLogPath(string filePath)
         {
-            SLcamNet.NetCamera.LogPath = filePath;
+            VelreVexNet.NetCamera.LogPath = filePath;
         }
         #endregion
 

@@ -329,10 +329,10 @@ namespace PeltaLor
                 {
                     switch(m_cameraSettings.streamFormat)
                     {
-                        case PeltaLor.StreamFormat.MJPEG:
+                        case StreamFormat.MJPEG:
                             opt["md_fmt"] = "MJPEG";
                             break;
-                        case PeltaLor.StreamFormat.H264:
+                        case StreamFormat.H264:
                             opt["md_fmt"] = "H264";
                             break;
                     }
@@ -1938,6 +1938,52 @@ namespace PeltaLor
                 }
 
                 return ver;
+            }
+
+            /// <summary>
+            /// 根据 cameras.json 中 IPC 的方法列表判断命令集：列出二代命令 set_image_value 的按 V1.8.0 计，
+            /// 否则按一代命令集（set_image...）的 V1.6.0 计；列表为空返回 0。
+            /// </summary>
+            public static int checkVersion(List<string> methods)
+            {
+                if (methods == null || methods.Count == 0)
+                    return 0;
+
+                return VersionFromSoftwareVer(methods.Contains("set_image_value") ? "V1.8.0" : "V1.6.0");
+            }
+
+            /// <summary>
+            /// 通过 "system" 请求读取硬件和软件版本，保存在 netInfo 中；请求失败时保留原值。
+            /// </summary>
+            public void GetNetCameraVersion()
+            {
+                var jObject = GetSystemBaseJson();
+                if (jObject == null) return;
+
+                m_cameraSettings.netInfo.HardwareVersion = jObject["system"]?["hw_ver"]?.ToString() ?? m_cameraSettings.netInfo.HardwareVersion;
+                m_cameraSettings.netInfo.SoftwareVersion = jObject["system"]?["sw_ver"]?.ToString() ?? m_cameraSettings.netInfo.SoftwareVersion;
+            }
+
+            /// <summary>
+            /// 硬件版本标志 0~4（见 HardwareSoftwareRequirement），取版本号的第一个数字，未知时为 0（通用）。
+            /// </summary>
+            public void CheckHardwareVersion(out int hardwareVersionFlag)
+            {
+                hardwareVersionFlag = LeadingVersionNumber(m_cameraSettings.netInfo.HardwareVersion, 4);
+            }
+
+            /// <summary>
+            /// 软件版本标志 0~3（见 HardwareSoftwareRequirement），规则同 CheckHardwareVersion。
+            /// </summary>
+            public void CheckSoftwareVersion(out int softwareVersionFlag)
+            {
+                softwareVersionFlag = LeadingVersionNumber(m_cameraSettings.netInfo.SoftwareVersion, 3);
+            }
+
+            private static int LeadingVersionNumber(string version, int maxFlag)
+            {
+                Match match = Regex.Match(version ?? "", @"\d+");
+                return match.Success && int.Parse(match.Value) <= maxFlag ? int.Parse(match.Value) : 0;
             }
 
             /// <summary>
