@@ -169,8 +169,8 @@ namespace PeltaLor
                         cameraInfo.isSupportDzoom = jobject["is_support_dzoom"]?.ToObject<bool>() ?? false;
                         cameraInfo.isSupportEzoom = jobject["is_support_ezoom"]?.ToObject<bool>() ?? false;
                         cameraInfo.zoomSpeed = jobject["zoom_speed"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
-                        cameraInfo.zoom = jobject["zoom"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
-                        cameraInfo.dzoom = jobject["dzoom"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
+                        cameraInfo.Zoom = cameraInfo.zoom = jobject["zoom"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
+                        cameraInfo.Dzoom = cameraInfo.dzoom = jobject["dzoom"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
                         cameraInfo.focusMode = jobject["focus_mode"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
                         cameraInfo.focusPos = jobject["focus_pos"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();
                         cameraInfo.focusSpeed = jobject["focus_speed"]?.ToObject<CommonAttribute>() ?? new CommonAttribute();

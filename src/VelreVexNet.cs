@@ -2307,22 +2307,26 @@ namespace PeltaLor
             }
 
             /// <summary>
-            /// Does nothing unless IsLoggingEnabled is set. Lines are appended to log_labview.txt
-            /// in the folder the loaded l_sdk.dll came from, with a local timestamp. A write
-            /// failure falls back to the console, so logging never throws to the caller.
+            /// Does nothing unless IsLoggingEnabled is set. Lines are appended to LogPath when it is
+            /// set, else to log_labview.txt in the folder the loaded l_sdk.dll came from, with a
+            /// local timestamp. A write failure falls back to the console.
             /// </summary>
             public static void LOG(string s)
             {
                 if (!VelreVexNet.NetCamera.IsLoggingEnabled) return;
 
-                string dllDirectory = DllHelper.GetDllDirectory(VelreVexDll);
-
-                if (!Directory.Exists(dllDirectory))
+                string logFilePath = LogPath;
+                if (string.IsNullOrEmpty(logFilePath))
                 {
-                    Directory.CreateDirectory(dllDirectory);
-                }
+                    string dllDirectory = DllHelper.GetDllDirectory(VelreVexDll);
 
-                string logFilePath = Path.Combine(dllDirectory, "log_labview.txt");
+                    if (!Directory.Exists(dllDirectory))
+                    {
+                        Directory.CreateDirectory(dllDirectory);
+                    }
+
+                    logFilePath = Path.Combine(dllDirectory, "log_labview.txt");
+                }
 
                 try
                 {
