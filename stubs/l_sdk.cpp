@@ -185,12 +185,12 @@ void l_sdk_discover_get_devs(char **devices)
 int l_sdk_login(int *id, const char *config)
 {
     json c = json::parse(config, nullptr, false);
-    if (c.is_discarded()) return -1;
+    if (!c.is_object() || !c.contains("login") || !c["login"].is_object()) return -1;
+    const json &login = c["login"];
     for (size_t i = 0; i < g_cameras.size(); i++) {
         const json &info = g_cameras[i].info;
-        if (c.value("ip", "") == info["ip"] && c.value("port", 0) == info["port"] &&
-            c.value("login", json::object()).value("username", "") == info["username"] &&
-            c.value("login", json::object()).value("passwd", "") == info["passwd"]) {
+        if (c.value("ip", json()) == info["ip"] && c.value("port", json()) == info["port"] &&
+            login.value("username", json()) == info["username"] && login.value("passwd", json()) == info["passwd"]) {
             *id = g_nextSession++;
             g_sessions[*id] = i;
             return 0;
@@ -205,19 +205,21 @@ int l_sdk_request(int id, const char *request, char **response)
 {
     *response = nullptr;
     json req = json::parse(request, nullptr, false);
-    if (req.is_discarded() || !req.contains("cmd")) return -1;
+    if (!req.is_object() || !req.contains("cmd") || !req["cmd"].is_string()) return -1;
     std::string cmd = req["cmd"];
     json params = req.contains(cmd) && req[cmd].is_object() ? req[cmd] : json::object();
     Camera *cam = SessionCamera(id);
     json body = {{"code", -1}};
-    if (cam) {
-        json answer = Answer(*cam, cmd);
+    try {
+        json answer = cam ? Answer(*cam, cmd) : json();
         if (!answer.is_null()) {
             body = answer;
             body["code"] = 0;
-        } else if (ApplySet(*cam, cmd, params)) {
+        } else if (cam && ApplySet(*cam, cmd, params)) {
             body = {{"code", 0}};
         }
+    } catch (const json::exception &) {
+        body = {{"code", -3}};   // a field of the wrong type
     }
     *response = Copy(json{{cmd, body}}.dump());
     return body["code"].get<int>();
