@@ -45,7 +45,7 @@ class Program
         camera.GetZoom(out int eZoom, out int dZoom, out int speed);
         Console.WriteLine($"Contrast {contrast}, flip {flip}, white balance {wbMode} {r}/{g}/{b}, zoom {eZoom}+{dZoom} at speed {speed}");
 
-        Console.WriteLine($"Close: {camera.Close()}, Logout: {camera.Logout()}");
+        Console.WriteLine($"Close: {camera.Close()}, Logout: {camera.Logout()} (Close has already logged out)");
         PeltaLor.PeltaLor.DestroyNet();
     }
 }
