@@ -839,8 +839,13 @@ namespace PeltaLor
         {
             int cmdMode = VelreVexNet.NetCamera.ConvertNetFocusMode(m_cameraInfo.focus.mode);
             // The six image values are reset to the defaults read by GetImageAbility. Their cached
-            // current values are not updated, so the cache can differ from the camera until
-            // GetImageValueInfo runs again.
+            // current values follow, so a later SetGammaValue resends the defaults.
+            m_cameraInfo.Contrast.cur = m_cameraInfo.Contrast.def;
+            m_cameraInfo.Saturation.cur = m_cameraInfo.Saturation.def;
+            m_cameraInfo.Hue.cur = m_cameraInfo.Hue.def;
+            m_cameraInfo.Sharpness.cur = m_cameraInfo.Sharpness.def;
+            m_cameraInfo.gamma.cur = m_cameraInfo.gamma.def;
+            m_cameraInfo.Drc.cur = m_cameraInfo.Drc.def;
             return SetImageValue(m_cameraInfo.Contrast.def, m_cameraInfo.Saturation.def,
                 m_cameraInfo.Hue.def, m_cameraInfo.Sharpness.def,
                 m_cameraInfo.gamma.def, m_cameraInfo.Drc.def);

@@ -272,6 +272,12 @@ namespace PeltaLor.Tests
 
             Assert.True(camera.SetImageDefault(out hue, out sharpness, out saturation, out contrast, out gamma));
             Assert.Equal((50, 50, 50, 50, 3), (hue, sharpness, saturation, contrast, gamma));
+            camera.GetContrast(out contrast);
+            camera.GetSaturation(out saturation);
+            camera.GetHue(out hue);
+            camera.GetSharpness(out sharpness);
+            camera.GetGamma(out gamma);
+            Assert.Equal((50, 50, 50, 50, 3), (contrast, saturation, hue, sharpness, gamma));
         }
 
         [Fact]
@@ -374,6 +380,11 @@ namespace PeltaLor.Tests
             camera.GetDRC(out int drc);
             camera.GetSceneMode(out int scene);
             Assert.Equal((70, 4, 2), (contrast, drc, scene));
+            Assert.True(camera.SetGamma(5));
+            Assert.True(camera.SetImageDefault(out _, out _, out _, out _, out int defGamma));
+            camera.GetContrast(out contrast);
+            camera.GetGamma(out int gamma);
+            Assert.Equal((50, defGamma), (contrast, gamma));
 
             Assert.True(camera.SetIpv4(true, "", "", "", "", "", ""));
 
