@@ -99,12 +99,20 @@ bool ApplySet(Camera &cam, const std::string &cmd, const json &p)
             if (led["index"] == p.value("index", -1)) led["level"] = p.value("level", 0);
         return true;
     }
+    // In manual focus the first command set sends focus_value 1 or -1 as one step nearer or farther.
+    json step = cmd == "set_image" && p.value("focus_mode", json()) == 1 ? p.value("focus_value", json()) : json();
+    bool stepping = step == 1 || step == -1;
+    int focus = stepping ? cam.state["focus_value"].get<int>() : 0;
     bool known = false;
     for (auto &[get, list] : kGroups) {
         if (SetName(get) != cmd) continue;
         known = true;
         for (auto &[reply, key] : Fields(list))
             if (p.contains(reply)) cam.state[key] = p[reply];
+    }
+    if (stepping) {
+        const json &range = g_settings["fixed"]["get_motor_ability"]["focus_value"];
+        cam.state["focus_value"] = std::clamp(focus + step.get<int>(), range["min"].get<int>(), range["max"].get<int>());
     }
     if (cmd == "set_img_awb" && p.contains("awb")) cam.state["awb"] = p["awb"] == "manual" ? 1 : 0;
     if (cmd == "set_image" && p.contains("ezoom_value")) {

@@ -177,7 +177,12 @@ namespace PeltaLor.Tests
             camera.GetFocusValue(out int value);
             Assert.Equal((FocusMode.FocusManual, 300), (mode, value));
             Assert.True(camera.FocusAdd());
+            camera.GetFocusValue(out value);
+            Assert.Equal(301, value);
             Assert.True(camera.FocusSub());
+            Assert.True(camera.FocusSub());
+            camera.GetFocusValue(out value);
+            Assert.Equal(299, value);
         }
 
         [Fact]
@@ -348,6 +353,13 @@ namespace PeltaLor.Tests
             camera.GetFocusMode(out var focusMode);
             camera.GetFocusValue(out int focus);
             Assert.Equal((FocusMode.FocusManual, 300), (focusMode, focus));
+            Assert.True(camera.FocusAdd());
+            camera.GetFocusValue(out focus);
+            Assert.Equal(301, focus);
+            Assert.True(camera.FocusSub());
+            Assert.True(camera.FocusSub());
+            camera.GetFocusValue(out focus);
+            Assert.Equal(299, focus);
 
             Assert.True(camera.SetExposureBright(60));
             Assert.True(camera.setExposureMode(ExposureMode.ExpManual));
