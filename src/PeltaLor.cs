@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using Newtonsoft.Json.Linq;
 using static PeltaLor.VelreVexNet;
 
 namespace PeltaLor
@@ -38,6 +39,9 @@ namespace PeltaLor
 
          // 静态变量（相当于Python的类属性）
         private static List<CameraInfo> _cameraInfoAllList; 
+        // SetCameraSettings 登录用的账号，取自 cameras.json 的 "login" 段
+        private static string _loginUsername;
+        private static string _loginPassword;
         /// <summary>
         /// Filled only by Scan; InitCamera and SetCameraSettings cannot find a device until Scan
         /// has run.
@@ -172,8 +176,8 @@ namespace PeltaLor
 
 
         /// <summary>
-        /// Replaces the shared table for all instances; File.ReadAllText throws if the file is
-        /// missing, and a parse failure leaves the table null.
+        /// Replaces the shared table and login account for all instances; File.ReadAllText throws
+        /// if the file is missing, and a parse failure leaves the table null.
         /// </summary>
         internal static void ReadCurCameraInfo(string filePath)
         {
@@ -182,6 +186,12 @@ namespace PeltaLor
             CameraInfoParser parser = new CameraInfoParser();
             string jsonContent = File.ReadAllText(filePath);
             _cameraInfoAllList = parser.ParseAllCameras(jsonContent); // 赋值给静态变量
+            if (_cameraInfoAllList != null)
+            {
+                var login = JObject.Parse(jsonContent)["login"];
+                _loginUsername = login?["username"]?.ToString();
+                _loginPassword = login?["passwd"]?.ToString();
+            }
         }
 
         #region scan
@@ -518,8 +528,8 @@ namespace PeltaLor
             };
             // netInfo is a struct, so this writes to the copy in tmp and leaves the scanned _infos
             // entry unchanged.
-            tmp.netInfo.Username = "admin";
-            tmp.netInfo.Password = "123456";
+            tmp.netInfo.Username = _loginUsername;
+            tmp.netInfo.Password = _loginPassword;
 
             // Replaces _camera with a fresh instance, which is given the table from InitCamera and
             // the staged settings before it is opened.

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json.Linq;
 using PeltaLor;
 using Xunit;
 using static PeltaLor.Tests.JobTests;
@@ -156,6 +158,23 @@ namespace PeltaLor.Tests
             var camera = new VelreVexNet.NetCamera();
             camera.SetCameraSettings(new CameraSettings { netInfo = new NetInfo { Ip = NewIp, Port = 80, Username = "admin", Password = "wrong" } });
             Assert.False(camera.Login());
+
+            // SetCameraSettings logs in with the account in the table's "login" section.
+            var table = JObject.Parse(File.ReadAllText("cameras.json"));
+            table["login"]["passwd"] = "wrong";
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, table.ToString());
+            PeltaLor.ReadCurCameraInfo(path);
+            File.Delete(path);
+            var staged = new PeltaLor();
+            staged.Scan();
+            staged.InitCamera(NewIp);
+            staged.SetResolution(1280, 720);
+            staged.SetFrameRate(30);
+            staged.SetStreamFormat(StreamFormat.MJPEG);
+            Assert.True(staged.SetCameraSettings(NewIp));
+            Assert.False(staged.Login());
+            PeltaLor.ReadCurCameraInfo("cameras.json");
         }
 
         [Fact]
