@@ -256,7 +256,7 @@ namespace PeltaLor
 
         #region StreamSettings
         /// <summary>
-        /// Entries may repeat, because GetAllResolutions concatenates the D, N and W tables.
+        /// Each size appears once, in table order, although the D, N and W tables repeat them.
         /// </summary>
         public string[] GetResolutionList()
         {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace PeltaLor
 {
@@ -43,7 +44,7 @@ namespace PeltaLor
         }
 
         /// <summary>
-        /// 获取当前可用的所有分辨率
+        /// 获取当前可用的所有分辨率（D、N、W表合并，每个只出现一次）
         /// </summary>
         public List<CameraResolution> GetAllResolutions()
         {
@@ -57,7 +58,7 @@ namespace PeltaLor
             if (wTable != null)
                 allResolutions.AddRange(wTable.Keys);
 
-            return allResolutions;
+            return allResolutions.Distinct().ToList();
         }
 
     }

@@ -44,7 +44,7 @@ namespace PeltaLor.Tests
             Assert.Equal(100, camera.hue.max);
             Assert.True(camera.isSupportEzoom);
             Assert.Equal(30, camera.resolutionConfig.GetMaxFps(new CameraResolution(1920, 1080)));
-            Assert.Equal(2, camera.resolutionConfig.GetAllResolutions().Count);
+            Assert.Single(camera.resolutionConfig.GetAllResolutions());
             Assert.Contains(ControlMode.hue_mode, camera.supportedControlModesLists["ip"].Keys);
             Assert.Contains("get_image_value", CameraInfoParser.SocControlMethodDspZoom);
         }

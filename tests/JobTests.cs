@@ -66,7 +66,7 @@ namespace PeltaLor.Tests
             camera.Scan();
 
             Assert.True(camera.InitCamera(F801WIp));
-            Assert.Equal(new[] { "1280*720", "640*480", "1280*720", "640*480" }, camera.GetResolutionList());
+            Assert.Equal(new[] { "1280*720", "640*480" }, camera.GetResolutionList());
             Assert.True(camera.GetStreamFormat(out var formats));
             Assert.Equal(new[] { StreamFormat.MJPEG }, formats);
         }
