@@ -145,68 +145,30 @@ namespace PeltaLor
 
         public override void GetWirelessIpv4Info()
         {
-            JObject responseJson = GetWirelessInfoJson();
+            JObject responseJson = GetWirelessIpv4InfoJson();
             if (responseJson == null)
             {
                 return;
             }
             try
             {
-                var wirelessJson = responseJson["get_wireless"];
+                var wirelessJson = responseJson["get_wireless_ipv4"];
                 if (wirelessJson == null) return;
-                
-                m_cameraInfo.ipInfo.wirelessType = wirelessJson["type"]?.ToString() ?? string.Empty;
-                m_cameraInfo.ipInfo.wirelessNet = wirelessJson["net"]?.ToString() ?? string.Empty;
 
-                // The type test ignores case, and any value other than AP is handled as station.
-                bool isAp = string.Equals(m_cameraInfo.ipInfo.wirelessType, "AP", StringComparison.OrdinalIgnoreCase);
-                
-                // This follows the same two-layout rule as GetWirelessInfo: separate AP and
-                // station credentials when "ap_ssid" is present, otherwise a single pair that is
-                // mirrored into the side matching the type.
-                if (wirelessJson["ap_ssid"] != null)
-                {
-                    m_cameraInfo.ipInfo.wirelessApSsid = wirelessJson["ap_ssid"]?.ToString() ?? string.Empty;
-                    m_cameraInfo.ipInfo.wirelessApPasswd = wirelessJson["ap_passwd"]?.ToString() ?? string.Empty;
-                    m_cameraInfo.ipInfo.wirelessStaSsid = wirelessJson["sta_ssid"]?.ToString() ?? string.Empty;
-                    m_cameraInfo.ipInfo.wirelessStaPasswd = wirelessJson["sta_passwd"]?.ToString() ?? string.Empty;
-                    
-                    if (isAp)
-                    {
-                        m_cameraInfo.ipInfo.wirelessSsid = m_cameraInfo.ipInfo.wirelessApSsid;
-                        m_cameraInfo.ipInfo.wirelessPasswd = m_cameraInfo.ipInfo.wirelessApPasswd;
-                    }
-                    else
-                    {
-                        m_cameraInfo.ipInfo.wirelessSsid = m_cameraInfo.ipInfo.wirelessStaSsid;
-                        m_cameraInfo.ipInfo.wirelessPasswd = m_cameraInfo.ipInfo.wirelessStaPasswd;
-                    }
-                }
-                else
-                {
-                    m_cameraInfo.ipInfo.wirelessSsid = wirelessJson["ssid"]?.ToString() ?? string.Empty;
-                    m_cameraInfo.ipInfo.wirelessPasswd = wirelessJson["passwd"]?.ToString() ?? string.Empty;
-                    
-                    if (isAp)
-                    {
-                        m_cameraInfo.ipInfo.wirelessApSsid = m_cameraInfo.ipInfo.wirelessSsid;
-                        m_cameraInfo.ipInfo.wirelessApPasswd = m_cameraInfo.ipInfo.wirelessPasswd;
-                    }
-                    else
-                    {
-                        m_cameraInfo.ipInfo.wirelessStaSsid = m_cameraInfo.ipInfo.wirelessSsid;
-                        m_cameraInfo.ipInfo.wirelessStaPasswd = m_cameraInfo.ipInfo.wirelessPasswd;
-                    }
-                }
-
-                string wirelessEncStr = wirelessJson["enc"]?.ToString() ?? string.Empty;
+                m_cameraInfo.ipInfo.wirelessDhcp = wirelessJson["dhcp"]?.ToObject<bool>() ?? false;
+                m_cameraInfo.ipInfo.wirelessIp = wirelessJson["ip"]?.ToString() ?? string.Empty;
+                m_cameraInfo.ipInfo.wirelessGateway = wirelessJson["gateway"]?.ToString() ?? string.Empty;
+                m_cameraInfo.ipInfo.wirelessNetmask = wirelessJson["netmask"]?.ToString() ?? string.Empty;
+                m_cameraInfo.ipInfo.wirelessDns1 = wirelessJson["dns1"]?.ToString() ?? string.Empty;
+                m_cameraInfo.ipInfo.wirelessDns2 = wirelessJson["dns2"]?.ToString() ?? string.Empty;
+                m_cameraInfo.ipInfo.wirelessMac = wirelessJson["mac"]?.ToString() ?? string.Empty;
             }
             catch (Exception e)
             {
-                Console.WriteLine("GetWirelessInfo failed, JSON threw an error: " + e.Message);
+                Console.WriteLine("GetWirelessIpv4Info failed, JSON threw an error: " + e.Message);
             }
 
-            VelreVexNet.NetCamera.LOG("GetWirelessInfo: " + responseJson.ToString());
+            VelreVexNet.NetCamera.LOG("GetWirelessIpv4Info: " + responseJson.ToString());
         }
 
         /// <summary>
@@ -636,8 +598,8 @@ namespace PeltaLor
         }
 
         /// <summary>
-        /// The request carries contrast, saturation, hue, sharpness, gamma and drc. These six
-        /// fields are what one call changes.
+        /// The request carries contrast, saturation, hue, sharpness, gamma, drc and contrast
+        /// enhancement. These seven fields are what one call changes.
         /// </summary>
         private bool SetImageValue(ImageValueSettings settings)
         {
@@ -652,7 +614,8 @@ namespace PeltaLor
                     ["hue"] = settings.Hue,
                     ["sharpness"] = settings.Sharpness,
                     ["gamma"] = settings.Gamma,
-                    ["drc"] = settings.Drc
+                    ["drc"] = settings.Drc,
+                    ["contrast_enhance"] = settings.ContrastEnhancement
                 }
             };
             return SetRequest(requestJson);

@@ -31,7 +31,7 @@ bool g_discoverOpen = false, g_discoverRunning = false;
 // Each get command and the state fields it answers with ("reply=state" where the names differ).
 // The matching set command is "set_" + the name without "get_", and writes the same fields.
 const std::map<std::string, std::string> kGroups = {
-    {"get_image_value", "contrast saturation hue sharpness gamma drc"},
+    {"get_image_value", "contrast saturation hue sharpness gamma drc contrast_enhance"},
     {"get_image_bool", "flip mirror cac flick monochrome enhance"},
     {"get_exposure", "expo_type compensation=bright shuttertime a_gain"},
     {"get_white_balance", "awb r gb gr b color_temperature"},
@@ -129,7 +129,7 @@ json Answer(Camera &cam, const std::string &cmd)
 {
     if (g_settings["fixed"].contains(cmd)) return g_settings["fixed"][cmd];
     if (cmd == "system")
-        return {{"model", cam.info["model"]}, {"sw_ver", cam.info["sw_ver"]}, {"hw_ver", cam.info["hw_ver"]}, {"wifi", false}};
+        return {{"model", cam.info["model"]}, {"sw_ver", cam.info["sw_ver"]}, {"hw_ver", cam.info["hw_ver"]}, {"wifi", cam.info.value("wifi", false)}};
     if (cmd == "get_led") {
         json leds = cam.state["leds"];
         for (auto &led : leds) led["enable"] = led["enable"].get<bool>() ? 1 : 0;

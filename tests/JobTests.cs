@@ -274,6 +274,8 @@ namespace PeltaLor.Tests
             Assert.Equal((70, 40, 30, 20, 5, 4, 2), (contrast, saturation, hue, sharpness, gamma, drc, scene));
             camera.GetDRCRange(out int min, out int max, out int def);
             Assert.Equal((0, 10, 0), (min, max, def));
+            Assert.True(Live(camera).SetContrastEnhancementValue(7));
+            Assert.Equal(7, Live(camera).GetNetCameraAllInfo().ContrastEnhancement.cur);
 
             Assert.True(camera.SetImageDefault(out hue, out sharpness, out saturation, out contrast, out gamma));
             Assert.Equal((50, 50, 50, 50, 3), (hue, sharpness, saturation, contrast, gamma));
@@ -290,8 +292,10 @@ namespace PeltaLor.Tests
         {
             var camera = Connect(NewIp);
             Assert.True(camera.SetIpv4(false, "127.0.0.21", "127.0.0.1", "255.0.0.0", "127.0.0.1", "127.0.0.1", "02:00:00:00:00:01"));
-            Assert.True(camera.SetWirelessIPv4(true, "", "", "", "", "", "02:00:00:00:00:02"));
+            Assert.True(camera.SetWirelessIPv4(false, "127.0.0.31", "127.0.0.1", "255.0.0.0", "127.0.0.1", "127.0.0.1", "02:00:00:00:00:02"));
             Assert.True(camera.SetWireless("sta", "enable", "", "", "lab", "secret", "wpa2"));
+            camera.GetCameraAllInfo();
+            Assert.Equal("127.0.0.31", Live(camera).GetNetCameraAllInfo().ipInfo.wirelessIp);
         }
 
         [Fact]
