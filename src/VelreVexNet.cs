@@ -322,8 +322,9 @@ namespace PeltaLor
             public bool Open()
             {
 
-                // md_fmt is set only for MJPEG or H264, and pix_fmt falls back to BGRA8888 when
-                // unset or unrecognised. YUV420P is sent as the separate-plane variant.
+                // md_fmt is set only for MJPEG or H264; set_stream then gets "h264", as in
+                // ChangeStreamSettings. pix_fmt falls back to BGRA8888 when unset or
+                // unrecognised. YUV420P is sent as the separate-plane variant.
                 var opt = new JObject();
                 if (m_cameraSettings.streamFormat != null)
                 {
@@ -401,7 +402,7 @@ namespace PeltaLor
 
                 // The decoder is configured with the upper-case format name, while set_stream
                 // takes the lower-case form of the same name.
-                SetStream(opt["md_fmt"].ToString().ToLower(),
+                SetStream(opt["md_fmt"]?.ToString().ToLower() ?? "h264",
                           m_cameraSettings.rcMode,
                           m_cameraSettings.resolution.Size,
                           m_cameraSettings.quality,
@@ -410,8 +411,15 @@ namespace PeltaLor
                           m_cameraSettings.keyFrameInterval.Value);
 
                 // Open's result depends only on the open_stream request. A failed set_stream is
-                // not reported here.
-                return RequestStream();
+                // not reported here. When open_stream fails, the decoder is unbound and closed,
+                // as when binding fails.
+                if (!RequestStream())
+                {
+                    l_sdk_dec_unbind(kStreamDecID);
+                    l_sdk_dec_close(kStreamDecID);
+                    return false;
+                }
+                return true;
             }
 
             /// <summary>

@@ -130,6 +130,14 @@ namespace PeltaLor.Tests
 
             Assert.True(camera.Close());
             Assert.False(camera.ReadFrame(out _));
+
+            // A camera with no stream format set opens as h264, like ChangeStreamSettings.
+            var unset = new VelreVexNet.NetCamera();
+            unset.SetCameraSettings(new CameraSettings { netInfo = new NetInfo { Ip = BaseIp, Port = 80, Username = "admin", Password = "123456" },
+                resolution = new CameraResolution(640, 480), rcMode = "cbr", quality = "high", frameRate = 30, bitrate = 4096, keyFrameInterval = 90 });
+            Assert.True(unset.Login());
+            Assert.True(unset.Open());
+            unset.Close();
         }
 
         [Fact]
