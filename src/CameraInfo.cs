@@ -277,7 +277,7 @@ namespace PeltaLor
         /// shift this, and entries with fewer than three runs are skipped.
         /// </summary>
         static readonly Regex ResolutionRegex = new Regex(@"(\d+)\D+(\d+)\D+(\d+)");
-        static readonly Regex RangeRegex = new Regex(@"(\d+)~(\d+)");
+        static readonly Regex RangeRegex = new Regex(@"(-?\d+)~(-?\d+)");
 
         private class JsonParseException : System.Exception
         { public JsonParseException(string message, System.Exception inner) : base(message, inner) { } }
@@ -513,7 +513,7 @@ namespace PeltaLor
         {
             var rangeStr = json[rangeKey]?.ToString();
             // A missing range key falls back to "~", which cannot match, so min and max stay 0.
-            // Only unsigned digit runs are captured, so "-10~10" reads as min 10, max 10.
+            // Either bound may carry a minus sign, so "-10~10" reads as min -10, max 10.
             var rangeMatch = RangeRegex.Match(rangeStr ?? "~");
             int min = 0, max = 0, def = 0, res = 0;
 

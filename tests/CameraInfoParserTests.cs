@@ -57,6 +57,13 @@ namespace PeltaLor.Tests
         }
 
         [Fact]
+        public void CameraModelInfoParser_KeepsNegativeRangeBound()
+        {
+            var camera = new CameraModelInfoParser().Parse(JObject.Parse(@"{ ""camera_model"": ""L314C"", ""hue_range"": ""-10~10"" }"));
+            Assert.Equal((-10, 10), (camera.Hue.min, camera.Hue.max));
+        }
+
+        [Fact]
         public void FindCameraByModel_MatchesPartOfModel()
         {
             var cameras = new List<CameraInfo> { new CameraInfo(), new CameraInfo() };
