@@ -193,18 +193,24 @@ namespace PeltaLor
                     {
                         // For zoom modes, digital zoom support lets through everything except
                         // zoom_mode, and only without it does optical support admit non-dzoom
-                        // modes; this "ip" pass does not remove duplicates from zoom modes.
+                        // modes.
                         if (mode.Key.ToString().ToLower().Contains("zoom"))
                         {
                             if (isSupportDzoom && mode.Key != ControlMode.zoom_mode)
                             {
-                                NetCamera.LOG("add" + mode.Key.ToString());
-                                controlModes.Add(mode.Key);
+                                if (!controlModes.Contains(mode.Key))
+                                {
+                                    NetCamera.LOG("add" + mode.Key.ToString());
+                                    controlModes.Add(mode.Key);
+                                }
                             }
                             else if (isSupportEzoom && mode.Key != ControlMode.dzoom_mode)
                             {
-                                NetCamera.LOG("add" + mode.Key.ToString());
-                                controlModes.Add(mode.Key);
+                                if (!controlModes.Contains(mode.Key))
+                                {
+                                    NetCamera.LOG("add" + mode.Key.ToString());
+                                    controlModes.Add(mode.Key);
+                                }
                             }
                         }
                         else if (!controlModes.Contains(mode.Key))

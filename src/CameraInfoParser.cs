@@ -231,7 +231,7 @@ namespace PeltaLor
             }
             catch (Exception ex)
             {
-                NetCamera.LOG($"JSON解析异常：{ex.StackTrace}");
+                NetCamera.LOG($"JSON解析异常：{ex.Message}\n{ex.StackTrace}");
                 return null;
             }
         }

@@ -476,7 +476,7 @@ namespace PeltaLor
                     settings.bitrate = 30000;
                 }
 
-                SetStream(md_fmt,
+                bool result = SetStream(md_fmt,
                           settings.rcMode,
                           settings.resolution.Size,
                           settings.quality,
@@ -518,13 +518,12 @@ namespace PeltaLor
                         }
                     }
 
-                    // The results of reopening and rebinding are not checked, and the method
-                    // returns true regardless.
-                    l_sdk_dec_open(kStreamDecID, opt.ToString(Newtonsoft.Json.Formatting.None));
-                    l_sdk_dec_bind(kStreamDecID, m_id, m_chnn, m_idx, 0);
+                    // The result is false when set_stream, reopening or rebinding fails.
+                    result &= l_sdk_dec_open(kStreamDecID, opt.ToString(Newtonsoft.Json.Formatting.None)) == 0;
+                    result &= l_sdk_dec_bind(kStreamDecID, m_id, m_chnn, m_idx, 0) == 0;
                 }
 
-                return true;
+                return result;
             }
 
             /// <summary>
@@ -756,8 +755,8 @@ namespace PeltaLor
             {
                 m_cameraInfo.Monochrome = enable; // mark: group color state
                 // Monochrome is sent as saturation 0 without touching Saturation.cur. Turning
-                // monochrome off therefore restores the stored saturation. Any other setter called
-                // while monochrome is on resends Saturation.cur and brings the colour back.
+                // monochrome off therefore restores the stored saturation. While monochrome is on,
+                // Control sends saturation 0 for every other setter too.
                 var saturation = enable ? 0 : m_cameraInfo.Saturation.cur;
 
                 return Control(m_cameraInfo.Exposure.bright.cur, m_cameraInfo.Contrast.cur, saturation, m_cameraInfo.Hue.cur, ConvertNetFocusMode(m_cameraInfo.focus.mode), m_cameraInfo.focus.value.cur, m_cameraInfo.Zoom.cur + m_cameraInfo.Dzoom.cur, m_cameraInfo.Sharpness.cur);
@@ -844,12 +843,16 @@ namespace PeltaLor
 
             /// <summary>
             /// Restores defaults only for contrast, saturation, hue and sharpness. Brightness,
-            /// focus and zoom keep their current values. The cached .cur values are not updated to
-            /// the defaults.
+            /// focus and zoom keep their current values. The cached .cur values follow the
+            /// defaults, so a later setter resends them.
             /// </summary>
             public virtual bool SetImageDefault()
             {
                 var focusMode = ConvertNetFocusMode(m_cameraInfo.focus.mode);
+                m_cameraInfo.Contrast.cur = m_cameraInfo.Contrast.def;
+                m_cameraInfo.Saturation.cur = m_cameraInfo.Saturation.def;
+                m_cameraInfo.Hue.cur = m_cameraInfo.Hue.def;
+                m_cameraInfo.Sharpness.cur = m_cameraInfo.Sharpness.def;
                 return Control(m_cameraInfo.Exposure.bright.cur, m_cameraInfo.Contrast.def, m_cameraInfo.Saturation.def, m_cameraInfo.Hue.def, focusMode,
                                 m_cameraInfo.focus.value.cur, m_cameraInfo.Zoom.cur + m_cameraInfo.Dzoom.cur, m_cameraInfo.Sharpness.def);
             }
@@ -1019,7 +1022,7 @@ namespace PeltaLor
                         ["chnn"] = m_chnn,
                         ["bright"] = bright,
                         ["contrast"] = contrast,
-                        ["saturation"] = saturation,
+                        ["saturation"] = m_cameraInfo.Monochrome ? 0 : saturation,
                         ["hue"] = hue,
                         ["focus_mode"] = focusMode,
                         ["focus_value"] = focusValue,
@@ -1146,11 +1149,15 @@ namespace PeltaLor
                     // Reverses the sum that SetZoom sends. Example: Zoom.max 10 and ezoom_value 13
                     // give Zoom 10 and Dzoom 3. Zoom.max is never set by the range queries shown
                     // here, so this split is only as good as the max already held in m_cameraInfo.
-                    // When the value is at or below max, Dzoom is left at whatever it held before.
+                    // When the value is at or below max, Dzoom is 0.
                     if (m_cameraInfo.Zoom.cur > m_cameraInfo.Zoom.max)
                     {
                         m_cameraInfo.Dzoom.cur = m_cameraInfo.Zoom.cur - m_cameraInfo.Zoom.max;
                         m_cameraInfo.Zoom.cur = m_cameraInfo.Zoom.max;
+                    }
+                    else
+                    {
+                        m_cameraInfo.Dzoom.cur = 0;
                     }
                 }
                 catch (Exception ex)
