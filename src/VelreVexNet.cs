@@ -243,16 +243,16 @@ namespace PeltaLor
             private JObject GetRequest(JObject requestJson)
             {
                 var requestStr = requestJson.ToString(Newtonsoft.Json.Formatting.None);
-                l_sdk_request(m_id, requestStr, out var resultStr);
-                if (resultStr == IntPtr.Zero)
+                l_sdk_request(m_id, requestStr, out var resultPtr);
+                if (resultPtr == IntPtr.Zero)
                 {
                     LOG("Get request failed resultStr");
                     return null;
                 }
                 // The native buffer is copied into a managed string before it is freed. Swapping
                 // these two lines would read freed memory.
-                var resultJson = Marshal.PtrToStringAnsi(resultStr);
-                l_sdk_free(resultStr);
+                var resultJson = Marshal.PtrToStringAnsi(resultPtr);
+                l_sdk_free(resultPtr);
 
                 var jObject = JObject.Parse(resultJson);
                 var code = jObject[requestJson["cmd"].ToString()]["code"].ToObject<int>();
@@ -272,21 +272,21 @@ namespace PeltaLor
             private bool SetRequest(JObject requestJson)
             {
                 var requestStr = requestJson.ToString(Newtonsoft.Json.Formatting.None);
-                var ptr = l_sdk_request(m_id, requestStr, out var resultStr);
-                if (resultStr == IntPtr.Zero)
+                var ret = l_sdk_request(m_id, requestStr, out var resultPtr);
+                if (resultPtr == IntPtr.Zero)
                 {
                     LOG("Set request failed");
                     return false;
                 }
-                LOG("ret ptr = " + ptr);
-                var resultJson = Marshal.PtrToStringAnsi(resultStr);
-                l_sdk_free(resultStr);
+                LOG("ret ptr = " + ret);
+                var resultJson = Marshal.PtrToStringAnsi(resultPtr);
+                l_sdk_free(resultPtr);
 
                 var jObject = JObject.Parse(resultJson);
                 var code = jObject[requestJson["cmd"].ToString()]["code"].ToObject<int>();
                 LOG("code ptr = " + code);
                 LOG("resJson ptr = " + jObject.ToString());
-                return ptr == 0 && code == 0;
+                return ret == 0 && code == 0;
             }
 
 
@@ -991,12 +991,12 @@ namespace PeltaLor
                 };
 
                 var requestStr = param.ToString(Newtonsoft.Json.Formatting.None);
-                var ret = l_sdk_request(0, requestStr, out var resultStr);
-                if (resultStr == IntPtr.Zero)
+                var ret = l_sdk_request(0, requestStr, out var resultPtr);
+                if (resultPtr == IntPtr.Zero)
                     return false;
 
-                var resultJson = Marshal.PtrToStringAnsi(resultStr);
-                l_sdk_free(resultStr);
+                var resultJson = Marshal.PtrToStringAnsi(resultPtr);
+                l_sdk_free(resultPtr);
 
                 var jObject = JObject.Parse(resultJson);
                 // Like SetRequest, success needs both a zero return value and a zero code, and a
