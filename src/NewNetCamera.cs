@@ -1474,7 +1474,7 @@ namespace PeltaLor
             var error_code = responseJson?[requestJson["cmd"].ToString()]["code"].ToObject<int>();
             // A request that returns a nonzero SDK code still reaches this line if a reply buffer
             // came back, so the buffer is freed before the result is decided.
-            return retcode == 0 && error_code == 0 ? true : false;
+            return retcode == 0 && error_code == 0;
         }
 
         /// <summary>
