@@ -862,8 +862,8 @@ namespace PeltaLor
         /// </summary>
         public bool GetFlip(out bool enable)
         {
-            _camera.GetFlipMirrorStatus(out var b1, out var b2);
-            enable = b2;
+            _camera.GetFlipMirrorStatus(out var mirror, out var flip);
+            enable = flip;
             return true;
         }
 
@@ -874,8 +874,8 @@ namespace PeltaLor
 
         public bool GetMirror(out bool enable)
         {
-            _camera.GetFlipMirrorStatus(out var b1, out var b2);
-            enable = b1;
+            _camera.GetFlipMirrorStatus(out var mirror, out var flip);
+            enable = mirror;
             return true;
         }
 
